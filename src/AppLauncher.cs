@@ -24,50 +24,62 @@ internal class AppLauncher
                 // sitting at the final path.
                 string temporaryDir = appDir + ".tmp-" + Guid.NewGuid().ToString("N");
                 Directory.CreateDirectory(temporaryDir);
-                using (Stream payload = Assembly.GetExecutingAssembly().GetManifestResourceStream("AppBundle.zip"))
-                using (ZipArchive archive = new ZipArchive(payload, ZipArchiveMode.Read))
+                try
                 {
-                    foreach (ZipArchiveEntry entry in archive.Entries)
+                    using (Stream payload = Assembly.GetExecutingAssembly().GetManifestResourceStream("AppBundle.zip"))
+                    using (ZipArchive archive = new ZipArchive(payload, ZipArchiveMode.Read))
                     {
-                        string target = Path.GetFullPath(Path.Combine(temporaryDir, entry.FullName));
-                        // The trailing separator stops a sibling folder that shares the prefix,
-                        // such as "x.tmp-abc2", from passing the check; any entry resolving
-                        // outside the temporary folder aborts the whole unpack.
-                        string expectedRoot = Path.GetFullPath(temporaryDir) + Path.DirectorySeparatorChar;
-                        if (!target.StartsWith(expectedRoot, StringComparison.OrdinalIgnoreCase))
+                        foreach (ZipArchiveEntry entry in archive.Entries)
                         {
-                            throw new IOException("Invalid package path");
-                        }
-                        // Zip directory entries end in "/" and have no content to copy.
-                        if (entry.FullName.EndsWith("/"))
-                        {
-                            Directory.CreateDirectory(target);
-                            continue;
-                        }
-                        Directory.CreateDirectory(Path.GetDirectoryName(target));
-                        using (Stream input = entry.Open())
-                        using (FileStream output = File.Create(target))
-                        {
-                            input.CopyTo(output);
+                            string target = Path.GetFullPath(Path.Combine(temporaryDir, entry.FullName));
+                            // The trailing separator stops a sibling folder that shares the prefix,
+                            // such as "x.tmp-abc2", from passing the check; any entry resolving
+                            // outside the temporary folder aborts the whole unpack.
+                            string expectedRoot = Path.GetFullPath(temporaryDir) + Path.DirectorySeparatorChar;
+                            if (!target.StartsWith(expectedRoot, StringComparison.OrdinalIgnoreCase))
+                            {
+                                throw new IOException("Invalid package path");
+                            }
+                            // Zip directory entries end in "/" and have no content to copy.
+                            if (entry.FullName.EndsWith("/"))
+                            {
+                                Directory.CreateDirectory(target);
+                                continue;
+                            }
+                            Directory.CreateDirectory(Path.GetDirectoryName(target));
+                            using (Stream input = entry.Open())
+                            using (FileStream output = File.Create(target))
+                            {
+                                input.CopyTo(output);
+                            }
                         }
                     }
-                }
-                // The marker is written inside the temporary folder before the move, so the app
-                // folder only ever appears together with its marker, and a folder without one
-                // means an unfinished install.
-                File.WriteAllText(Path.Combine(temporaryDir, ".bundle-ready"), "6592999e9df72428");
-                // If another start already finished the install, its marker is present and this
-                // run uses that folder; a folder without a marker is treated as an error.
-                if (Directory.Exists(appDir))
-                {
-                    if (!File.Exists(readyMarker))
+                    // The marker is written inside the temporary folder before the move, so the app
+                    // folder only ever appears together with its marker, and a folder without one
+                    // means an unfinished install.
+                    File.WriteAllText(Path.Combine(temporaryDir, ".bundle-ready"), "6592999e9df72428");
+                    // If another start already finished the install, its marker is present and this
+                    // run uses that folder; a folder without a marker is treated as an error.
+                    if (Directory.Exists(appDir))
                     {
-                        throw new IOException("An incomplete app installation exists");
+                        if (!File.Exists(readyMarker))
+                        {
+                            throw new IOException("An incomplete app installation exists");
+                        }
+                    }
+                    else
+                    {
+                        Directory.Move(temporaryDir, appDir);
                     }
                 }
-                else
+                finally
                 {
-                    Directory.Move(temporaryDir, appDir);
+                    // A temporary folder that was not moved into place is left over from a failed or lost
+                    // unpack and would otherwise keep a full copy of the bundle on disk.
+                    if (Directory.Exists(temporaryDir))
+                    {
+                        Directory.Delete(temporaryDir, true);
+                    }
                 }
             }
 

@@ -65,5 +65,6 @@ public class AppLauncherTests : IDisposable
         Assert.DoesNotContain("valnetra", launcher.StandardOutput.ReadToEnd());
         launcher.WaitForExit();
         Assert.Equal(0, launcher.ExitCode);
+        Assert.Empty(Directory.GetDirectories(InstallRoot, "*.tmp-*"));
     }
 }
