@@ -69,7 +69,15 @@ internal class AppLauncher
                     }
                     else
                     {
-                        Directory.Move(temporaryDir, appDir);
+                        try
+                        {
+                            Directory.Move(temporaryDir, appDir);
+                        }
+                        // Another start may have moved its folder in since the check above; once its
+                        // marker is there, this run uses that folder as well.
+                        catch (IOException) when (File.Exists(readyMarker))
+                        {
+                        }
                     }
                 }
                 finally
